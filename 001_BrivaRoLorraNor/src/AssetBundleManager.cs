@@ -1,11 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AssetBundles;
 using UnityEngine.SceneManagement;
 using System;
-using BrivaRo.FFUtility;
-using BrivaRo.FFAssetBundles;
+using System.IO;
+using BrivaRo.LorraNorShared;
 using BrivaRo.TalnoDex;
 
 namespace BrivaRo.LorraNor
@@ -462,5 +461,230 @@ namespace BrivaRo.LorraNor
   public abstract class AssetBundleLoadAssetsOperation : AssetBundleLoadOperation
   {
     public abstract T[] GetAssets<T>() where T : UnityEngine.Object;
+  }
+
+  /// <summary>
+  /// Loads bundles by full name ("name.variant", lower case) from BundleFolder, each bundle's
+  /// dependencies first as the FuzzyManifest in that folder lists them, and steps the operations it
+  /// starts. Operations that share a queue >= 0 run one after another; queue -1 runs at once.
+  /// </summary>
+  public class AssetBundleManager : SingletonMonoBehaviour<AssetBundleManager>
+  {
+    public const string kFuzzyManifestName = "FuzzyManifest.json";
+
+    public AssetBundleDatabase AssetDatabase;
+    /// <summary>
+    /// The folder holding the bundle files and the FuzzyManifest.
+    /// </summary>
+    public string BundleFolder;
+
+    private FuzzyManifest m_Manifest;
+    private Dictionary<string, LoadedAssetBundle> m_LoadedBundles = new Dictionary<string, LoadedAssetBundle>();
+    private Dictionary<string, AssetBundleCreateRequest> m_LoadingRequests = new Dictionary<string, AssetBundleCreateRequest>();
+    private Dictionary<string, int> m_PendingReferences = new Dictionary<string, int>();
+    private Dictionary<string, string> m_LoadingErrors = new Dictionary<string, string>();
+    private List<AssetBundleLoadOperation> m_InProgressOperations = new List<AssetBundleLoadOperation>();
+    private Dictionary<int, Queue<KeyValuePair<AssetBundleLoadOperation, Action>>> m_Queues = new Dictionary<int, Queue<KeyValuePair<AssetBundleLoadOperation, Action>>>();
+
+    private FuzzyManifest Manifest
+    {
+      get
+      {
+        if (m_Manifest == null)
+        {
+          string lPath = Path.Combine(BundleFolder, kFuzzyManifestName);
+          m_Manifest = File.Exists(lPath) ? new FuzzyManifest(File.ReadAllText(lPath)) : new FuzzyManifest();
+        }
+        return m_Manifest;
+      }
+    }
+
+    /// <summary>
+    /// The bundle once it and all its dependencies are loaded; null while loading, or null with an
+    /// error naming the bundle when it or a dependency failed.
+    /// </summary>
+    public LoadedAssetBundle GetLoadedAssetBundle(string assetBundleName, out string error)
+    {
+      string lName = assetBundleName.ToLower();
+      if (m_LoadingErrors.TryGetValue(lName, out error))
+      {
+        return null;
+      }
+      LoadedAssetBundle lBundle;
+      if (!m_LoadedBundles.TryGetValue(lName, out lBundle))
+      {
+        return null;
+      }
+      foreach (string lDependency in Manifest.GetAllDependencies(lName))
+      {
+        if (GetLoadedAssetBundle(lDependency, out error) == null)
+        {
+          if (error != null)
+          {
+            error = string.Format("Failed to load dependency {0} of asset bundle {1}: {2}", lDependency, lName, error);
+          }
+          return null;
+        }
+      }
+      return lBundle;
+    }
+
+    public LoadAssetBundleOperation LoadAssetBundle(string assetBundleName, int queue, Action<AssetBundleLoadedArgs> onComplete)
+    {
+      LoadAssetBundleOperationFull lOperation = new LoadAssetBundleOperationFull(assetBundleName, onComplete);
+      StartOperation(lOperation, queue, () => LoadAssetBundleInternal(assetBundleName, false));
+      return lOperation;
+    }
+
+    public AssetBundleLoadAssetOperation LoadAssetAsync(string assetBundleName, string assetName, Type type, int queue, Action<AssetBundleLoadedArgs> onComplete)
+    {
+      AssetBundleLoadAssetOperationFull lOperation = new AssetBundleLoadAssetOperationFull(assetBundleName, assetName, type, onComplete);
+      StartOperation(lOperation, queue, () => LoadAssetBundleInternal(assetBundleName, false));
+      return lOperation;
+    }
+
+    public AssetBundleLoadOperation LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive)
+    {
+      AssetBundleLoadLevelOperation lOperation = new AssetBundleLoadLevelOperation(assetBundleName, levelName, isAdditive);
+      StartOperation(lOperation, -1, () => LoadAssetBundleInternal(assetBundleName, false));
+      return lOperation;
+    }
+
+    /// <summary>
+    /// Loads the bundle and its dependencies at once when needed; null with an error logged when
+    /// the bundle or the asset can't be had.
+    /// </summary>
+    public UnityEngine.Object LoadAssetSync(string assetBundleName, string assetName, Type type)
+    {
+      LoadAssetBundleInternal(assetBundleName, true);
+      string lError;
+      LoadedAssetBundle lBundle = GetLoadedAssetBundle(assetBundleName, out lError);
+      if (lBundle == null)
+      {
+        Debug.LogError(lError ?? "Asset bundle " + assetBundleName + " is not loaded");
+        return null;
+      }
+      UnityEngine.Object lAsset = lBundle.m_AssetBundle.LoadAsset(assetName, type);
+      if (lAsset == null)
+      {
+        Debug.LogError(string.Format("No asset {0} of type {1} in asset bundle {2}", assetName, type, assetBundleName));
+      }
+      return lAsset;
+    }
+
+    private void StartOperation(AssetBundleLoadOperation lOperation, int lQueue, Action lStart)
+    {
+      if (lQueue >= 0)
+      {
+        Queue<KeyValuePair<AssetBundleLoadOperation, Action>> lWaiting;
+        if (!m_Queues.TryGetValue(lQueue, out lWaiting))
+        {
+          lWaiting = new Queue<KeyValuePair<AssetBundleLoadOperation, Action>>();
+          m_Queues.Add(lQueue, lWaiting);
+        }
+        lWaiting.Enqueue(new KeyValuePair<AssetBundleLoadOperation, Action>(lOperation, lStart));
+        if (lWaiting.Count > 1)
+        {
+          return;
+        }
+      }
+      lStart();
+      m_InProgressOperations.Add(lOperation);
+    }
+
+    /// <summary>
+    /// A loaded bundle gains a reference; otherwise its file is read (async, or at once when
+    /// lSync). Its dependencies are asked for the same way.
+    /// </summary>
+    private void LoadAssetBundleInternal(string lAssetBundleName, bool lSync)
+    {
+      if (lAssetBundleName == null)
+      {
+        return;
+      }
+      string lName = lAssetBundleName.ToLower();
+      LoadedAssetBundle lLoaded;
+      AssetBundleCreateRequest lRequest;
+      if (m_LoadedBundles.TryGetValue(lName, out lLoaded))
+      {
+        lLoaded.m_ReferencedCount++;
+      }
+      else if (m_LoadingRequests.TryGetValue(lName, out lRequest))
+      {
+        m_PendingReferences[lName]++;
+        if (lSync)
+        {
+          FinishLoad(lName, lRequest.assetBundle);
+        }
+      }
+      else
+      {
+        m_LoadingErrors.Remove(lName);
+        m_PendingReferences[lName] = 1;
+        string lPath = Path.Combine(BundleFolder, lName);
+        if (lSync)
+        {
+          FinishLoad(lName, AssetBundle.LoadFromFile(lPath));
+        }
+        else
+        {
+          m_LoadingRequests.Add(lName, AssetBundle.LoadFromFileAsync(lPath));
+        }
+      }
+      foreach (string lDependency in Manifest.GetAllDependencies(lName))
+      {
+        LoadAssetBundleInternal(lDependency, lSync);
+      }
+    }
+
+    private void FinishLoad(string lName, AssetBundle lBundle)
+    {
+      m_LoadingRequests.Remove(lName);
+      if (lBundle == null)
+      {
+        m_LoadingErrors[lName] = string.Format("Failed to load asset bundle {0} from {1}", lName, Path.Combine(BundleFolder, lName));
+      }
+      else
+      {
+        LoadedAssetBundle lLoaded = new LoadedAssetBundle(lBundle, AssetBundleInterface.GetAssetBundleInfoFromName(lName));
+        lLoaded.m_ReferencedCount = m_PendingReferences[lName];
+        m_LoadedBundles[lName] = lLoaded;
+      }
+      m_PendingReferences.Remove(lName);
+    }
+
+    private void Update()
+    {
+      foreach (KeyValuePair<string, AssetBundleCreateRequest> lRequest in new List<KeyValuePair<string, AssetBundleCreateRequest>>(m_LoadingRequests))
+      {
+        if (lRequest.Value.isDone)
+        {
+          FinishLoad(lRequest.Key, lRequest.Value.assetBundle);
+        }
+      }
+
+      foreach (AssetBundleLoadOperation lOperation in m_InProgressOperations.ToArray())
+      {
+        lOperation.Update();
+        if (!lOperation.IsDone())
+        {
+          continue;
+        }
+        m_InProgressOperations.Remove(lOperation);
+        lOperation.OnComplete();
+        foreach (Queue<KeyValuePair<AssetBundleLoadOperation, Action>> lWaiting in m_Queues.Values)
+        {
+          if (lWaiting.Count > 0 && lWaiting.Peek().Key == lOperation)
+          {
+            lWaiting.Dequeue();
+            if (lWaiting.Count > 0)
+            {
+              lWaiting.Peek().Value();
+              m_InProgressOperations.Add(lWaiting.Peek().Key);
+            }
+          }
+        }
+      }
+    }
   }
 }

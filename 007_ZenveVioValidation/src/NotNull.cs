@@ -16,10 +16,10 @@ namespace ZenveVio.Validation
       }
 
       public bool Field
-      { set { m_Field = value; } }
+      { get { return m_Field; } set { m_Field = value; } }
 
       public bool Elements
-      { set { m_Elements = value; } }
+      { get { return m_Elements; } set { m_Elements = value; } }
 
       public override void Validate(object lInstance, ValidationResultBuilder lResult)
       {
