@@ -219,11 +219,8 @@ namespace FuzzNetClient.CloudDocument.CloudDocumentManager
 		{
 			m_Content = new Dictionary<string, object>(lRemote.Content);
 			m_Revision = lRemote.Revision;
-			m_Changed.Clear();
-			if (lUpload)
-			{
-				Upload();
-			}
+			m_Changed = lUpload ? new HashSet<string>(m_Content.Keys) : new HashSet<string>();
+			Upload();
 			Store();
 		}
 
