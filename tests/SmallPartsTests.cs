@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using FuzzNetStaticDataEditor;
 using BrivaRo.TalnoDex;
 using ResourceMan;
 using UnityEngine;
@@ -106,6 +109,28 @@ namespace Tests
 			Assert.Contains("Hero.Tags: Requires maximum of 3 elements, has 4", Validator.Validate(lHero).Log);
 			Assert.True(Validator.Validate(new Item()).Valid);
 			Assert.Equal("", Validator.Validate(new Item()).Log);
+		}
+
+		[Fact]
+		public void F1_UniqueIdsComeFromTheServerAndAreNeverHandedOutTwice()
+		{
+			Assert.ThrowsAny<WebException>(() => FuzzNetUniqueIdProvider.GetUniqueId());
+			string lIdFile = Path.Combine(m_Folder, "ids.txt");
+			HttpListener lServer = FuzzNetServer.Program.Start(lIdFile);
+			int lFirst = FuzzNetUniqueIdProvider.GetUniqueId();
+			int lSecond = FuzzNetUniqueIdProvider.GetUniqueId();
+			lServer.Stop();
+			Assert.Equal(lFirst + 1, lSecond);
+			lServer = FuzzNetServer.Program.Start(lIdFile);
+			try
+			{
+				Assert.Equal(lSecond + 1, FuzzNetUniqueIdProvider.GetUniqueId());
+				Assert.Throws<WebException>(() => WebRequest.Create("http://localhost:5000/web/StaticDataAPI?action=drop").GetResponse());
+			}
+			finally
+			{
+				lServer.Stop();
+			}
 		}
 	}
 }
