@@ -53,16 +53,15 @@ namespace UnityEngine
 			return Load(path, typeof(Object));
 		}
 
-		public static T Load<T>(string path) where T : Object
-		{
-			return (T)Load(path, typeof(T));
-		}
-
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			Object lAsset;
 			if (s_Assets.TryGetValue(path, out lAsset) && lAsset != null && systemTypeInstance.IsInstanceOfType(lAsset))
 			{
+				if (!Object.s_Live.Contains(lAsset))
+				{
+					Object.s_Live.Add(lAsset);
+				}
 				return lAsset;
 			}
 			return null;
@@ -88,7 +87,7 @@ namespace UnityEngine
 			{
 				return new Object[0];
 			}
-			return Object.s_Live.Where(o => type.IsInstanceOfType(o)).Concat(s_Assets.Values.Where(o => o && type.IsInstanceOfType(o) && !Object.s_Live.Contains(o))).ToArray();
+			return Object.s_Live.Where(o => type.IsInstanceOfType(o)).ToArray();
 		}
 	}
 
@@ -173,11 +172,6 @@ namespace UnityEngine
 			return new AssetBundleCreateRequest { m_Bundle = LoadFromFile(path) };
 		}
 
-		public string[] GetAllAssetNames()
-		{
-			return m_Entries.Select(e => e.path.ToLowerInvariant()).ToArray();
-		}
-
 		/// <summary>
 		/// Matches the asset path or the asset's file name, ignoring case; null when absent or of
 		/// another type. Each asset is made once and then shared.
@@ -199,11 +193,6 @@ namespace UnityEngine
 				m_LoadedAssets[lEntry.path] = lAsset;
 			}
 			return type.IsInstanceOfType(lAsset) ? lAsset : null;
-		}
-
-		public T LoadAsset<T>(string name) where T : Object
-		{
-			return (T)LoadAsset(name, typeof(T));
 		}
 
 		public AssetBundleRequest LoadAssetAsync(string name, Type type)
@@ -363,12 +352,11 @@ namespace UnityEngine
 
 	public class MeshCollider : Component
 	{
-		public Mesh sharedMesh;
 	}
 
 	public class Animation : Behaviour
 	{
-		private readonly Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
+		private Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
 
 		public AnimationClip clip;
 
@@ -383,15 +371,16 @@ namespace UnityEngine
 			return m_Clips.TryGetValue(name, out lClip) ? lClip : null;
 		}
 
-		public int GetClipCount()
+		internal override Object CloneObject()
 		{
-			return m_Clips.Count;
+			Animation lCopy = (Animation)base.CloneObject();
+			lCopy.m_Clips = new Dictionary<string, AnimationClip>(m_Clips);
+			return lCopy;
 		}
 	}
 
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
 	}
 
 	public class Camera : Behaviour

@@ -112,14 +112,9 @@ namespace UnityEngine
 
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
 		IPhonePlayer = 8,
 		Android = 11,
 		LinuxPlayer = 13,
-		LinuxEditor = 16,
 		WSAPlayerARM = 20
 	}
 
@@ -299,27 +294,11 @@ namespace UnityEngine.Serialization
 
 namespace UnityEngine.Events
 {
+	/// <summary>
+	/// Only a serializable base here: no caller adds listeners or invokes one.
+	/// </summary>
 	[Serializable]
 	public class UnityEvent<T0>
 	{
-		private readonly List<Action<T0>> m_Listeners = new List<Action<T0>>();
-
-		public void AddListener(Action<T0> call)
-		{
-			m_Listeners.Add(call);
-		}
-
-		public void RemoveListener(Action<T0> call)
-		{
-			m_Listeners.Remove(call);
-		}
-
-		public void Invoke(T0 arg0)
-		{
-			foreach (Action<T0> lListener in m_Listeners.ToArray())
-			{
-				lListener(arg0);
-			}
-		}
 	}
 }

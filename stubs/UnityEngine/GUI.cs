@@ -42,9 +42,7 @@ namespace UnityEngine
 
 	public enum EventType
 	{
-		MouseDown = 0,
-		Repaint = 7,
-		Layout = 8
+		Repaint = 7
 	}
 
 	public class Event
@@ -91,11 +89,6 @@ namespace UnityEngine
 		public static void Slide(int index, float value)
 		{
 			s_Sliders[index] = value;
-		}
-
-		public static bool WasDrawn(string kind, string text)
-		{
-			return drawn.Any(r => r.kind == kind && r.text == text);
 		}
 
 		internal static void BeginFrame()
@@ -189,10 +182,6 @@ namespace UnityEngine
 		public static void DragWindow()
 		{
 		}
-
-		public static void DragWindow(Rect position)
-		{
-		}
 	}
 
 	public class GUILayout
@@ -276,37 +265,27 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
-		Space = 32,
 		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97,
-		RightAlt = 307,
-		LeftAlt = 308
+		RightAlt = 307
 	}
 
 	public enum DeviceOrientation
 	{
-		Unknown,
-		Portrait
+		Unknown
 	}
 
 	public enum ScreenOrientation
 	{
-		Portrait = 1,
 		LandscapeLeft = 3
 	}
 
 	public enum DeviceType
 	{
-		Unknown,
-		Handheld,
-		Console,
-		Desktop
+		Desktop = 3
 	}
 
 	public enum AudioSpeakerMode
 	{
-		Mono = 1,
 		Stereo = 2
 	}
 

@@ -166,10 +166,6 @@ namespace UnityEngine
 		private bool m_ActiveSelf = true;
 		private Transform m_Transform;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -329,7 +325,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal readonly List<Transform> m_Children = new List<Transform>();
 		private Transform m_Parent;
@@ -387,11 +383,6 @@ namespace UnityEngine
 				}
 			}
 			return lCurrent;
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			return m_Children.ToList().GetEnumerator();
 		}
 	}
 
@@ -467,11 +458,6 @@ namespace UnityEngine
 			m_Coroutines.Add(lCoroutine);
 			lCoroutine.Step();
 			return lCoroutine;
-		}
-
-		public void StopAllCoroutines()
-		{
-			m_Coroutines.Clear();
 		}
 
 		internal void StepCoroutines()

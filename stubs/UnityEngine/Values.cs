@@ -18,19 +18,6 @@ namespace UnityEngine
 		}
 
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-
-		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
-
-		public override string ToString()
-		{
-			return ToString("F1");
-		}
-
-		public string ToString(string format)
-		{
-			return string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x.ToString(format, CultureInfo.InvariantCulture), y.ToString(format, CultureInfo.InvariantCulture));
-		}
 	}
 
 	[Serializable]
@@ -51,7 +38,6 @@ namespace UnityEngine
 		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
-		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 
 		public override string ToString()
 		{
@@ -142,7 +128,6 @@ namespace UnityEngine
 		}
 
 		public float yMax { get { return y + height; } }
-		public float xMax { get { return x + width; } }
 	}
 
 	[Serializable]
@@ -168,11 +153,6 @@ namespace UnityEngine
 		public static Color magenta { get { return new Color(1f, 0f, 1f); } }
 
 		public static Color operator *(Color c, float f) { return new Color(c.r * f, c.g * f, c.b * f, c.a * f); }
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-		}
 	}
 
 	[Serializable]
@@ -223,8 +203,6 @@ namespace UnityEngine
 				m_Low = ulong.Parse(lHex.Substring(16, 16), NumberStyles.HexNumber)
 			};
 		}
-
-		public bool isValid { get { return m_High != 0 || m_Low != 0; } }
 
 		public bool Equals(Hash128 other) { return m_High == other.m_High && m_Low == other.m_Low; }
 		public override bool Equals(object obj) { return obj is Hash128 && Equals((Hash128)obj); }
