@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.Json;
-using FuzzNetClient.CloudDocument.Core;
 
 namespace FuzzNetClient.CloudDocument.Core
 {

@@ -44,16 +44,15 @@ namespace FuzzNetServer
 		{
 			while (lListener.IsListening)
 			{
-				HttpListenerContext lContext;
+				// Stopping the listener, or a client leaving, ends the answer under way; the loop
+				// goes on while the listener does.
 				try
 				{
-					lContext = lListener.GetContext();
+					Answer(lListener.GetContext(), lIdFile);
 				}
 				catch (Exception)
 				{
-					return;
 				}
-				Answer(lContext, lIdFile);
 			}
 		}
 

@@ -13,7 +13,7 @@ namespace UnityEngine
 	/// <summary>
 	/// Done the frame after it was started (the host plays frames with StandIn.PlayFrame).
 	/// </summary>
-	public class AsyncOperation : YieldInstruction
+	public class AsyncOperation
 	{
 		internal int m_StartFrame = Time.frameCount;
 
@@ -21,10 +21,6 @@ namespace UnityEngine
 		public bool allowSceneActivation { get; set; } = true;
 		public virtual bool isDone { get { return Time.frameCount > m_StartFrame; } }
 		public virtual float progress { get { return isDone ? 1f : 0f; } }
-	}
-
-	public class YieldInstruction
-	{
 	}
 
 	public class ResourceRequest : AsyncOperation

@@ -14,11 +14,6 @@ namespace UnityEngine
 	{
 		public string kind;
 		public string text;
-
-		public override string ToString()
-		{
-			return kind + ": " + text;
-		}
 	}
 
 	public class GUIStyle
@@ -35,9 +30,11 @@ namespace UnityEngine
 	{
 	}
 
+	/// <summary>
+	/// Sizes mean nothing without a renderer.
+	/// </summary>
 	public sealed class GUILayoutOption
 	{
-		internal float m_Value;
 	}
 
 	public enum EventType
@@ -186,8 +183,8 @@ namespace UnityEngine
 
 	public class GUILayout
 	{
-		public static GUILayoutOption Width(float width) { return new GUILayoutOption { m_Value = width }; }
-		public static GUILayoutOption Height(float height) { return new GUILayoutOption { m_Value = height }; }
+		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
 
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }
