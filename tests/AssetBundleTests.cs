@@ -12,8 +12,9 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Bundles "level1" (a mesh, depends on "shared"), "shared" (a text), "pack.extra.hd" and
-	/// "broken" (depends on a missing one), their FuzzyManifest and database, and a manager.
+	/// Bundles "level1" (a mesh, depends on "pack.extra.hd", which depends on "shared"), "shared"
+	/// (a text), "pack.extra.hd" and "broken" (depends on a missing one), their FuzzyManifest, which
+	/// lists indirect dependencies too, their database, and a manager.
 	/// </summary>
 	public abstract class BundleTest : EngineTest
 	{
@@ -33,7 +34,8 @@ namespace Tests
 			{
 				BundleDependencies = new[]
 				{
-					new FuzzyManifest.BundleDependency { BundleName = "level1", Dependencies = new[] { "shared" } },
+					new FuzzyManifest.BundleDependency { BundleName = "level1", Dependencies = new[] { "pack.extra.hd", "shared" } },
+					new FuzzyManifest.BundleDependency { BundleName = "pack.extra.hd", Dependencies = new[] { "shared" } },
 					new FuzzyManifest.BundleDependency { BundleName = "broken", Dependencies = new[] { "missing" } }
 				}
 			}.SaveFuzzyManifest(Path.Combine(m_Folder, AssetBundleManager.kFuzzyManifestName));
@@ -76,13 +78,15 @@ namespace Tests
 			Assert.Equal(3, lLoaded.m_DatabaseInfo.AssetVersion);
 			Assert.Equal(1, lLoaded.m_ReferencedCount);
 			string lError;
-			Assert.NotNull(m_Manager.GetLoadedAssetBundle("shared", out lError));
+			Assert.Equal(1, m_Manager.GetLoadedAssetBundle("shared", out lError).m_ReferencedCount);
+			Assert.Equal(1, m_Manager.GetLoadedAssetBundle("pack.extra.hd", out lError).m_ReferencedCount);
 
 			m_Manager.LoadAssetBundle("level1", -1, a => lDone.Add(a));
 			PlayUntil(() => lDone.Count == 2);
 			Assert.Same(lLoaded, lDone[1].loadedBundle);
 			Assert.Equal(2, lLoaded.m_ReferencedCount);
 			Assert.Equal(2, m_Manager.GetLoadedAssetBundle("shared", out lError).m_ReferencedCount);
+			Assert.Equal(2, m_Manager.GetLoadedAssetBundle("pack.extra.hd", out lError).m_ReferencedCount);
 
 			// L9: lower-cased, the last dot parts the variant.
 			m_Manager.LoadAssetBundle("Pack.Extra.HD", -1, a => lDone.Add(a));
@@ -118,7 +122,7 @@ namespace Tests
 			m_Manager.LoadAssetBundle("pack.extra.hd", -1, a => lOrder.Add("pack"));
 			PlayUntil(() => lOrder.Count == 3);
 			// The second in queue 0 starts only after the first is done.
-			Assert.Equal(new[] { "level1", "pack", "shared 2" }, lOrder);
+			Assert.Equal(new[] { "level1", "pack", "shared 3" }, lOrder);
 		}
 
 		private class Runner : MonoBehaviour
@@ -192,10 +196,17 @@ namespace Tests
 			Mesh lMesh = (Mesh)lRequest.Asset;
 			Assert.Same(lMesh, lAdapter.Load("door", typeof(Mesh)));
 
-			// L8: unloading with its objects destroys the assets, and the file can be read again.
+			// L8: unloading with its objects destroys the assets; the bundle counts as not loaded,
+			// and the next load reads the file again.
 			lBundle.GetLoadedAssetBundle().Unload(true);
 			Assert.True(lMesh == null);
-			Assert.NotNull(AssetBundle.LoadFromFile(Path.Combine(m_Folder, "level1")));
+			Assert.False(lAdapter.IsBundleLoaded());
+			List<AssetBundleLoadedArgs> lDone = new List<AssetBundleLoadedArgs>();
+			m_Manager.LoadAssetBundle("level1", -1, a => lDone.Add(a));
+			PlayUntil(() => lDone.Count == 1);
+			Assert.NotSame(lBundle.GetLoadedAssetBundle(), lDone[0].loadedBundle);
+			Assert.Equal(1, lDone[0].loadedBundle.m_ReferencedCount);
+			Assert.Equal("door", lAdapter.Load("door", typeof(Mesh)).name);
 		}
 	}
 }

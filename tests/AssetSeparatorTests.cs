@@ -117,6 +117,11 @@ namespace Tests
 			Assert.NotSame(lHero, lAgain);
 			Assert.Null(lAgain.transform.Find("Body").GetComponent<MeshFilter>().sharedMesh);
 
+			// Loading again lists the bundle's mesh among the loaded objects once more.
+			lView.StartCoroutine(lView.LoadAssetsFromBundle("chars", -1, 2, p => lProgress.Add(p)));
+			PlayUntil(() => lView.BundleAssetState == DatabasePlayerView.eBundleAssetState.Loaded);
+			Assert.Contains(lView.Load("Meshes/Body", typeof(Mesh)), Resources.FindObjectsOfTypeAll(typeof(Mesh)));
+
 			// Destroying the view drains what it holds.
 			UnityEngine.Object.Destroy(lView);
 			StandIn.PlayFrame();

@@ -506,18 +506,14 @@ namespace BrivaRo.LorraNor
     public LoadedAssetBundle GetLoadedAssetBundle(string assetBundleName, out string error)
     {
       string lName = assetBundleName.ToLower();
-      if (m_LoadingErrors.TryGetValue(lName, out error))
-      {
-        return null;
-      }
-      LoadedAssetBundle lBundle;
-      if (!m_LoadedBundles.TryGetValue(lName, out lBundle))
+      LoadedAssetBundle lBundle = GetBundleEntry(lName, out error);
+      if (lBundle == null)
       {
         return null;
       }
       foreach (string lDependency in Manifest.GetAllDependencies(lName))
       {
-        if (GetLoadedAssetBundle(lDependency, out error) == null)
+        if (GetBundleEntry(lDependency.ToLower(), out error) == null)
         {
           if (error != null)
           {
@@ -525,6 +521,19 @@ namespace BrivaRo.LorraNor
           }
           return null;
         }
+      }
+      return lBundle;
+    }
+
+    /// <summary>
+    /// The bundle's own entry, without its dependencies; null once its bundle is unloaded.
+    /// </summary>
+    private LoadedAssetBundle GetBundleEntry(string lName, out string error)
+    {
+      LoadedAssetBundle lBundle;
+      if (m_LoadingErrors.TryGetValue(lName, out error) || !m_LoadedBundles.TryGetValue(lName, out lBundle) || lBundle.m_AssetBundle == null)
+      {
+        return null;
       }
       return lBundle;
     }
@@ -593,8 +602,8 @@ namespace BrivaRo.LorraNor
     }
 
     /// <summary>
-    /// A loaded bundle gains a reference; otherwise its file is read (async, or at once when
-    /// lSync). Its dependencies are asked for the same way.
+    /// The bundle and each bundle in its manifest list (all its dependencies, indirect ones too)
+    /// are asked for once.
     /// </summary>
     private void LoadAssetBundleInternal(string lAssetBundleName, bool lSync)
     {
@@ -603,9 +612,22 @@ namespace BrivaRo.LorraNor
         return;
       }
       string lName = lAssetBundleName.ToLower();
+      LoadBundleEntry(lName, lSync);
+      foreach (string lDependency in Manifest.GetAllDependencies(lName))
+      {
+        LoadBundleEntry(lDependency.ToLower(), lSync);
+      }
+    }
+
+    /// <summary>
+    /// A loaded bundle gains a reference; otherwise its file is read (async, or at once when
+    /// lSync).
+    /// </summary>
+    private void LoadBundleEntry(string lName, bool lSync)
+    {
       LoadedAssetBundle lLoaded;
       AssetBundleCreateRequest lRequest;
-      if (m_LoadedBundles.TryGetValue(lName, out lLoaded))
+      if (m_LoadedBundles.TryGetValue(lName, out lLoaded) && lLoaded.m_AssetBundle != null)
       {
         lLoaded.m_ReferencedCount++;
       }
@@ -630,10 +652,6 @@ namespace BrivaRo.LorraNor
         {
           m_LoadingRequests.Add(lName, AssetBundle.LoadFromFileAsync(lPath));
         }
-      }
-      foreach (string lDependency in Manifest.GetAllDependencies(lName))
-      {
-        LoadAssetBundleInternal(lDependency, lSync);
       }
     }
 

@@ -188,6 +188,10 @@ namespace UnityEngine
 				lAsset.MarkAsset();
 				m_LoadedAssets[lEntry.path] = lAsset;
 			}
+			else if (!s_Live.Contains(lAsset))
+			{
+				s_Live.Add(lAsset);
+			}
 			return type.IsInstanceOfType(lAsset) ? lAsset : null;
 		}
 
