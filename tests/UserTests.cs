@@ -19,6 +19,7 @@ namespace Tests
 		public static List<CloudPref> s_Keys;
 		public bool m_SavingEnabled = true;
 		public bool m_PreferRemote = true;
+		public bool m_DeclineUpgrade;
 		public List<string> m_Events = new List<string>();
 
 		protected override void Awake()
@@ -46,6 +47,10 @@ namespace Tests
 		protected override void Cloud_OnDataRequiresUpgrade(int lSavedVersion, Dictionary<string, object> lContent, Action<Dictionary<string, object>> lStore)
 		{
 			m_Events.Add("Upgrade " + lSavedVersion);
+			if (m_DeclineUpgrade)
+			{
+				return;
+			}
 			lContent["Coins"] = (int)lContent["Coins"] * 10;
 			lStore(lContent);
 		}
@@ -254,10 +259,18 @@ namespace Tests
 		{
 			GameUser lUser = Start();
 			m_Server.UploadFromOtherDevice("UserBase", 0, new Dictionary<string, object> { { "Coins", 4 } });
+			// An upgrade the game does not store ends the sync with nothing applied.
+			lUser.m_DeclineUpgrade = true;
+			lUser.CloudSyncForce();
+			lUser.ProcessDownloadedData();
+			Assert.Equal(SyteNix.eCloudActionRequired.None, lUser.CloudActionRequired);
+			int lCoins;
+			lUser.GetSetting("Coins", out lCoins);
+			Assert.Equal(0, lCoins);
+			lUser.m_DeclineUpgrade = false;
 			lUser.CloudSyncForce();
 			lUser.ProcessDownloadedData();
 			lUser.ApplyDownloadedData();
-			int lCoins;
 			lUser.GetSetting("Coins", out lCoins);
 			Assert.Equal(40, lCoins);
 			Assert.Equal(1, m_Server.Download("UserBase").Version);
@@ -274,7 +287,7 @@ namespace Tests
 
 			m_Server.MinimumClientVersion = 2;
 			lUser.CloudSyncForce();
-			Assert.Equal(new[] { "FreshInstall", "Upgrade 0", "Downloaded", "ClientUpgradeRequired", "ClientUpgradeRequired" }, lUser.m_Events);
+			Assert.Equal(new[] { "FreshInstall", "Upgrade 0", "Upgrade 0", "Downloaded", "ClientUpgradeRequired", "ClientUpgradeRequired" }, lUser.m_Events);
 			Assert.Equal(SyteNix.eCloudActionRequired.NotifyClientUpdateRequired, lUser.CloudActionRequired);
 			Assert.Empty(m_Errors);
 		}

@@ -177,6 +177,12 @@ namespace FuzzNetClient.CloudDocument.CloudDocumentManager
 				}
 				if (!lUpgraded)
 				{
+					// An older document left without its upgrade ends the sync unchanged; the next
+					// sync downloads it again. A newer one waits for the player to update the app.
+					if (lRemote.Version < m_Version)
+					{
+						Raise(OnSynchronisationComplete, false);
+					}
 					Finish(lOnFinished, false);
 					return;
 				}
