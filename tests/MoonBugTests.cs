@@ -63,6 +63,11 @@ namespace Tests
 			Assert.Equal(new[] { "careful", "bad", "boom", "to console" }, Logs());
 			Assert.Contains("Stack", Drawn("Button"));
 			Assert.Matches(@"^\d+\.\d\d ~ careful$", Drawn("TextArea")[0]);
+			// A marker enters the full ring as a log line does, in time order.
+			Click("Marker");
+			MoonBug.Log("after");
+			StandIn.PlayFrame();
+			Assert.Equal(new[] { "boom", "to console", ">>>   MARKER 0   <<<", "after" }, Logs());
 
 			Click("Stack");
 			Assert.Contains(Drawn("TextArea"), t => t.Contains("   at "));
@@ -73,14 +78,14 @@ namespace Tests
 			MoonBug.Log("[Net] again");
 			Click("Marker");
 			// Tagged pages stay hidden until the Filter tab shows them.
-			Assert.Equal(new[] { ">>>   MARKER 0   <<<" }, Logs());
+			Assert.Equal(new[] { ">>>   MARKER 1   <<<" }, Logs());
 
 			Click("E-Mail");
 			Assert.StartsWith("mailto:?subject=&body=Version+%3D+1.0", Application.lastOpenedURL);
 			Assert.Contains(WWW.EscapeURL("<Log>[Net] again"), Application.lastOpenedURL);
 			Application.isEditor = true;
 			Click("E-Mail Filter");
-			Assert.Contains("<Marker>>>>   MARKER 0   <<<", GUIUtility.systemCopyBuffer);
+			Assert.Contains("<Marker>>>>   MARKER 1   <<<", GUIUtility.systemCopyBuffer);
 
 			// Filter: no Log entries, and the Net page off.
 			MoonBug.LogWarning("[Net] warned");
@@ -90,7 +95,7 @@ namespace Tests
 			Click("Net", "Log");
 			Assert.Contains("Net", Drawn("Toggle On"));
 			Click("Console");
-			Assert.Equal(new[] { ">>>   MARKER 0   <<<", "[Net] warned" }, Logs());
+			Assert.Equal(new[] { ">>>   MARKER 1   <<<", "[Net] warned" }, Logs());
 		}
 
 		[Fact]
@@ -102,6 +107,7 @@ namespace Tests
 			Input.SetKey(KeyCode.Alpha0, true);
 			StandIn.PlayFrame();
 			Assert.Equal(new[] { "Console", "Application", "Hierarchy", "System", "Objects", "Profiler", "-2", "-1", "0", "+1", "+2" }, Drawn("Button").Skip(2).ToArray());
+			Assert.Equal(-1, Application.targetFrameRate);
 			GUI.Slide(0, 30f);
 			Click("+1");
 			Assert.Equal(30, Application.targetFrameRate);
@@ -130,7 +136,12 @@ namespace Tests
 			Place();
 			MoonBug.ApplicationData(0, "Build 42");
 			GameObject lWorld = new GameObject("World");
-			new GameObject("Tree").transform.parent = lWorld.transform;
+			lWorld.transform.localPosition = new Vector3(10f, 0f, 5f);
+			lWorld.transform.localRotation = new Quaternion(0f, 0.70710678f, 0f, 0.70710678f);
+			lWorld.transform.localScale = new Vector3(2f, 2f, 2f);
+			GameObject lTree = new GameObject("Tree");
+			lTree.transform.parent = lWorld.transform;
+			lTree.transform.localPosition = new Vector3(1f, 0f, 0f);
 			new Mesh { name = "rock", triangles = new int[6] };
 			new Mesh { name = "bush", triangles = new int[3] };
 			MoonBug.Show();
@@ -144,9 +155,13 @@ namespace Tests
 			StandIn.PlayFrame();
 			Click("World");
 			Assert.Contains("Tree", Drawn("Toggle Off"));
-			Assert.Contains("  localPos (0.000, 0.000, 0.000)", Drawn("Label"));
+			Assert.Contains("  localPos (10.000, 0.000, 5.000)", Drawn("Label"));
 			Click("World");
 			Assert.False(lWorld.activeSelf);
+			// The child's world position under a turned, scaled parent.
+			Click("Tree");
+			Click("Local Transform");
+			Assert.Contains("  WorldPos (10.000, 0.000, 3.000)", Drawn("Label"));
 			Click("Refresh");
 			Assert.DoesNotContain("World", Drawn("Toggle Off"));
 
@@ -171,35 +186,65 @@ namespace Tests
 			Click("Profiler");
 			StandIn.PlayFrame();
 			Assert.Contains("Delta Time = 0.0167 ---- FPS = 60.0", Drawn("Label"));
+			new GameObject("slow").AddComponent<SlowLateUpdate>();
 			Click("Render");
-			Assert.Contains(Drawn("Label"), t => t.StartsWith("Max Render Time = "));
+			string lRender = Drawn("Label").Single(t => t.StartsWith("Max Render Time = "));
+			Assert.True(float.Parse(lRender.Substring(18), System.Globalization.CultureInfo.InvariantCulture) >= 0.005f, lRender);
+		}
+
+		private class SlowLateUpdate : MonoBehaviour
+		{
+			private void LateUpdate()
+			{
+				System.Threading.Thread.Sleep(10);
+			}
 		}
 
 		[Fact]
 		public void M9_HelpersShowFpsTimersTextTimeControlsAndTakeScreenshots()
 		{
 			Place();
+			MoonBug.Show();
+			StandIn.PlayFrame();
+			Click("Helper");
+			Click("Frame Rate", "Game Time");
+			// Game Time alone enables the Helpers button; ShowFPS then leaves only the FPS row.
+			Click("Helpers");
+			Assert.Equal(new[] { "^", "X", "", "", "" }, Drawn("Button"));
 			MoonBug.ShowFPS();
 			StandIn.PlayFrames(62);
 			Assert.Equal(new[] { "60.0", "60.0", "60.0", "60.0" }, Drawn("Label"));
+			Assert.Equal(new[] { "^", "X", "" }, Drawn("Button"));
+			// The reset clears the max too: after it, a slower second gives every figure alike.
+			Click("");
+			StandIn.PlayFrames(20, 0.05f);
+			Assert.Single(Drawn("Label").Distinct());
+			Assert.NotEqual("60.0", Drawn("Label")[0]);
 
 			MoonBug.Show();
 			StandIn.PlayFrame();
 			Click("Helper");
-			Click("Time Controls", "Game Time", "Mouse Position", "Code Timers", "Custom Text", "Screenshot");
+			Click("Time Controls", "Memory", "Mouse Position", "Code Timers", "Custom Text", "Screenshot");
 			Click("Helpers");
-			MoonBug.StartTimer(0);
-			StandIn.PlayFrame();
-			MoonBug.EndTimer(0);
+			MoonBug.StartTimer(3);
+			System.Threading.Thread.Sleep(30);
+			MoonBug.EndTimer(3);
 			MoonBug.CustomText(1, "hello");
-			Input.mousePosition = new Vector3(100f, 20f, 0f);
+			Input.mousePosition = new Vector3(640f, 360f, 0f);
+			StandIn.PlayFrames(60);
+			Assert.Contains(Drawn("Label"), t => t.StartsWith("Used ") && t.EndsWith(" MB"));
+			Assert.Contains(Drawn("Label"), t => t.StartsWith("Reserved ") && t.EndsWith(" MB"));
+			Assert.Contains("1|X|0640|Y|0360|2|X|0000|Y|0000", string.Join("|", Drawn("Label")));
+			Input.mousePosition = new Vector3(0f, 720f, 0f);
+			StandIn.PlayFrame();
+			Assert.Contains("1|X|0000|Y|0000", string.Join("|", Drawn("Label")));
 			Click("II");
 			Assert.Equal(0f, Time.timeScale);
 			Click("x4");
-			Assert.Equal(2f, Time.timeScale);
-			Assert.Contains("T0:16.666", string.Join("|", Drawn("Label")));
+			Assert.Equal(4f, Time.timeScale);
+			string lTimer = Drawn("Label").Single(t => t.StartsWith("T3:"));
+			Assert.True(float.Parse(lTimer.Substring(3), System.Globalization.CultureInfo.InvariantCulture) >= 30f, lTimer);
 			Assert.Contains("C1:hello", Drawn("Label"));
-			Assert.Contains("0100", Drawn("Label"));
 
 			Click("Take x2");
 			StandIn.PlayFrames(2);

@@ -386,7 +386,7 @@ public class MoonBug : MonoBehaviour
 	{
 		if (Instance != null) {
 			Instance.m_FPS = true;
-			Instance.m_Memory = Instance.m_Position = Instance.m_Timer = Instance.m_Custom = Instance.m_TimeControls = Instance.m_Screenshot = false;
+			Instance.m_Memory = Instance.m_Position = Instance.m_Timer = Instance.m_Custom = Instance.m_TimeControls = Instance.m_Screenshot = Instance.m_GameTime = false;
 			Instance.Init_Menu();
 			Instance.Init_Helpers();
 		} 
@@ -467,7 +467,7 @@ public class MoonBug : MonoBehaviour
 	private void LateUpdate()
 	{
 		if (m_Profiler) {
-			m_ProfilerRenderTime = Time.time;
+			m_ProfilerRenderTime = Time.realtimeSinceStartup;
 		}
 	}
 
@@ -478,7 +478,7 @@ public class MoonBug : MonoBehaviour
 	private void OnGUI()
 	{
 		if (m_Profiler) {
-			m_ProfilerRenderFrames[m_ProfilerIndex] = Time.time - m_ProfilerRenderTime;
+			m_ProfilerRenderFrames[m_ProfilerIndex] = Time.realtimeSinceStartup - m_ProfilerRenderTime;
 		}
 		if (m_DrawScreen != null) {
 			GUI.matrix = m_Matrix;
@@ -666,7 +666,7 @@ public class MoonBug : MonoBehaviour
 			break;
 		case 1: // Helpers
 			// The Helpers button is greyed out while every helper toggle is off.
-			if (m_FPS == false &&  m_Memory == false && m_Position == false && m_Timer == false && m_Custom == false && m_TimeControls == false && m_Screenshot == false) {
+			if (m_FPS == false &&  m_Memory == false && m_Position == false && m_Timer == false && m_Custom == false && m_TimeControls == false && m_Screenshot == false && m_GameTime == false) {
 				GUI.enabled = false;
 			}
 			if (GUILayout.Button("Helpers", GUILayout.Width(m_ButtonWidth), GUILayout.Height(32f))) {
@@ -866,10 +866,8 @@ public class MoonBug : MonoBehaviour
 				m_ListFull = false;
 			}
 			if (GUILayout.Button("Marker", GUILayout.Height(30f))) {
-				// Markers are added directly and skip the ring-buffer logic, so while the list is
-				// full they append past m_MaxLogs.
 				var log = new ConsoleLog( string.Format(">>>   MARKER {0}   <<<", m_Marker), "", LogType.Marker, 1);
-				m_ConsoleLog.Add(log);
+				AddConsoleLog(log);
 				m_Marker++;
 			}
 			if (GUILayout.Button("E-Mail", GUILayout.Height(30f))) {
@@ -1134,21 +1132,7 @@ public class MoonBug : MonoBehaviour
 			// UnityEngine.LogType is cast to this class's LogType, so both enums must keep Error,
 			// Assert, Warning, Log, Exception in the same order; Marker only exists here.
 			var lConsoleLog = new ConsoleLog(condition, stackTrace, (LogType)type, m_tPageBits);
-			// Once full, the list is a ring: the oldest entry at m_LoopLogIndex is overwritten and
-			// the index moves on, wrapping to 0 at m_MaxLogs.
-			if (m_ListFull) {
-				m_ConsoleLog[m_LoopLogIndex] = lConsoleLog;
-				m_LoopLogIndex ++;
-				if (m_LoopLogIndex >= m_MaxLogs) {
-					ListIsFull();
-				}
-			} else {
-				m_ConsoleLog.Add(lConsoleLog);
-				// In the editor the list is never marked full, so it keeps growing past m_MaxLogs.
-				if (Application.isEditor == false && m_ConsoleLog.Count >= m_MaxLogs) {
-					ListIsFull();
-				}
-			}
+			AddConsoleLog(lConsoleLog);
 			if (m_ExceptionPopup) {
 				switch (type)
 				{
@@ -1168,6 +1152,25 @@ public class MoonBug : MonoBehaviour
 					}
 					break;
 				}
+			}
+		}
+	}
+
+	private void AddConsoleLog(ConsoleLog lConsoleLog)
+	{
+		// Once full, the list is a ring: the oldest entry at m_LoopLogIndex is overwritten and
+		// the index moves on, wrapping to 0 at m_MaxLogs.
+		if (m_ListFull) {
+			m_ConsoleLog[m_LoopLogIndex] = lConsoleLog;
+			m_LoopLogIndex ++;
+			if (m_LoopLogIndex >= m_MaxLogs) {
+				ListIsFull();
+			}
+		} else {
+			m_ConsoleLog.Add(lConsoleLog);
+			// In the editor the list is never marked full, so it keeps growing past m_MaxLogs.
+			if (Application.isEditor == false && m_ConsoleLog.Count >= m_MaxLogs) {
+				ListIsFull();
 			}
 		}
 	}
@@ -1735,6 +1738,7 @@ public class MoonBug : MonoBehaviour
 		m_fpsAverageString = "";
 		m_fpsMaxString = "";
 		m_MinFPS = 100;
+		m_MaxFPS = 0;
 		
 		m_Timeleft = 0.0f;
 		m_Frames = 0;
@@ -1864,7 +1868,6 @@ public class MoonBug : MonoBehaviour
 			Time.timeScale = 8f;
 		}
 		GUILayout.EndHorizontal();
-		// The slider runs 0-2, so it pulls x4 and x8 back to 2 on the next draw.
 		Time.timeScale = GUILayout.HorizontalSlider(Time.timeScale, 0f, 2f);
 	}
 
@@ -1897,6 +1900,11 @@ public class MoonBug : MonoBehaviour
 	
 	private void Update_HelperMemory()
 	{
+		if( m_Timeleft >= 1.0)
+		{
+			m_MemString1 = string.Format("Used {0} MB", (UnityEngine.Profiling.Profiler.GetTotalAllocatedMemoryLong() / 1048576f).ToString("f1"));
+			m_MemString2 = string.Format("Reserved {0} MB", (UnityEngine.Profiling.Profiler.GetTotalReservedMemoryLong() / 1048576f).ToString("f1"));
+		}
 	}
 	
 	private void Draw_HelpersMemory()
@@ -1912,13 +1920,13 @@ public class MoonBug : MonoBehaviour
 		Draw_Value("X", 16, (int)Input.mousePosition.x, 100, "0000;0000;0000;");
 		// Mouse Y is flipped so 0 is at the top, as in GUI coordinates; row 2 measures from the
 		// screen centre.
-		Draw_Value("Y", 16, (int)(m_ScreenHeight - Input.mousePosition.y), 100, "0000;0000;0000;");
+		Draw_Value("Y", 16, (int)(Screen.height - Input.mousePosition.y), 100, "0000;0000;0000;");
 		GUILayout.EndHorizontal();
 		
 		GUILayout.BeginHorizontal();
 		GUILayout.Label("2", GUILayout.Width(20));
-		Draw_Value("X", 16, (int)(Input.mousePosition.x - (m_ScreenWidth / 2)), 100, "0000;0000;0000;");
-		Draw_Value("Y", 16, (int)(m_ScreenHeight - Input.mousePosition.y) - (m_ScreenHeight / 2), 100, "0000;0000;0000;");
+		Draw_Value("X", 16, (int)(Input.mousePosition.x - (Screen.width / 2)), 100, "0000;0000;0000;");
+		Draw_Value("Y", 16, (int)(Screen.height - Input.mousePosition.y) - (Screen.height / 2), 100, "0000;0000;0000;");
 		GUILayout.EndHorizontal();
 		
 		GUILayout.BeginHorizontal();

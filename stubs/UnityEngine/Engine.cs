@@ -22,7 +22,7 @@ namespace UnityEngine
 			Time.deltaTime = lDeltaTime * Time.timeScale;
 			Time.time += Time.deltaTime;
 			Time.timeSinceLevelLoad += Time.deltaTime;
-			Time.realtimeSinceStartup += lDeltaTime;
+			Time.s_PlayedTime += lDeltaTime;
 			SceneManager.Tick();
 
 			foreach (MonoBehaviour lBehaviour in ActiveBehaviours())
@@ -94,7 +94,8 @@ namespace UnityEngine
 			GUI.Clear();
 			Application.Clear();
 			Time.frameCount = 0;
-			Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
+			Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.s_PlayedTime = Time.timeSinceLevelLoad = 0f;
+			Time.s_Clock.Restart();
 			Time.timeScale = 1f;
 		}
 	}
@@ -105,7 +106,13 @@ namespace UnityEngine
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
-		public static float realtimeSinceStartup { get; internal set; }
+		internal static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
+		internal static float s_PlayedTime;
+
+		/// <summary>
+		/// Real time since the stand-in started, plus the time the frames played added.
+		/// </summary>
+		public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds + s_PlayedTime; } }
 		public static float timeSinceLevelLoad { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
 	}
@@ -300,5 +307,24 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent<T0>
 	{
+	}
+}
+
+namespace UnityEngine.Profiling
+{
+	/// <summary>
+	/// Answers from this process's own figures: managed memory in use, and its working set.
+	/// </summary>
+	public static class Profiler
+	{
+		public static long GetTotalAllocatedMemoryLong()
+		{
+			return GC.GetTotalMemory(false);
+		}
+
+		public static long GetTotalReservedMemoryLong()
+		{
+			return System.Diagnostics.Process.GetCurrentProcess().WorkingSet64;
+		}
 	}
 }

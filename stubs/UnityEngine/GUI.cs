@@ -126,12 +126,13 @@ namespace UnityEngine
 			float lSet;
 			if (s_Sliders.TryGetValue(s_SliderIndex, out lSet))
 			{
+				// Only a dragged value is kept within the range; otherwise the value comes back as given.
 				s_Sliders.Remove(s_SliderIndex);
-				lValue = lSet;
+				lValue = Mathf.Clamp(lSet, Math.Min(lMin, lMax), Math.Max(lMin, lMax));
 				changed = true;
 			}
 			s_SliderIndex++;
-			return Mathf.Clamp(lValue, Math.Min(lMin, lMax), Math.Max(lMin, lMax));
+			return lValue;
 		}
 
 		internal static int TakeChoice(string lKind, int lSelected, string[] lTexts)

@@ -353,7 +353,16 @@ namespace UnityEngine
 
 		public Vector3 position
 		{
-			get { return m_Parent == null ? localPosition : m_Parent.position + localPosition; }
+			get { return m_Parent == null ? localPosition : m_Parent.TransformPoint(localPosition); }
+		}
+
+		/// <summary>
+		/// A point in this transform's space, in world space: scaled, turned and moved up the chain.
+		/// </summary>
+		public Vector3 TransformPoint(Vector3 lPoint)
+		{
+			Vector3 lInParent = localPosition + localRotation * Vector3.Scale(localScale, lPoint);
+			return m_Parent == null ? lInParent : m_Parent.TransformPoint(lInParent);
 		}
 
 		public Quaternion rotation

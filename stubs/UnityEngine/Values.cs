@@ -39,6 +39,8 @@ namespace UnityEngine
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 
+		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
+
 		public override string ToString()
 		{
 			return ToString("F1");
@@ -75,6 +77,20 @@ namespace UnityEngine
 				a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
 				a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
 				a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+		}
+
+		/// <summary>
+		/// The point turned by the rotation: v + 2w(q x v) + 2q x (q x v).
+		/// </summary>
+		public static Vector3 operator *(Quaternion q, Vector3 v)
+		{
+			float lX = 2f * (q.y * v.z - q.z * v.y);
+			float lY = 2f * (q.z * v.x - q.x * v.z);
+			float lZ = 2f * (q.x * v.y - q.y * v.x);
+			return new Vector3(
+				v.x + q.w * lX + q.y * lZ - q.z * lY,
+				v.y + q.w * lY + q.z * lX - q.x * lZ,
+				v.z + q.w * lZ + q.x * lY - q.y * lX);
 		}
 
 		/// <summary>
