@@ -126,7 +126,8 @@ namespace UnityEngine
 			float lSet;
 			if (s_Sliders.TryGetValue(s_SliderIndex, out lSet))
 			{
-				// Only a dragged value is kept within the range; otherwise the value comes back as given.
+				// Only a dragged value is kept within the range; otherwise the value comes back as
+				// given.
 				s_Sliders.Remove(s_SliderIndex);
 				lValue = Mathf.Clamp(lSet, Math.Min(lMin, lMax), Math.Max(lMin, lMax));
 				changed = true;

@@ -359,7 +359,7 @@ namespace UnityEngine
 		/// <summary>
 		/// A point in this transform's space, in world space: scaled, turned and moved up the chain.
 		/// </summary>
-		public Vector3 TransformPoint(Vector3 lPoint)
+		private Vector3 TransformPoint(Vector3 lPoint)
 		{
 			Vector3 lInParent = localPosition + localRotation * Vector3.Scale(localScale, lPoint);
 			return m_Parent == null ? lInParent : m_Parent.TransformPoint(lInParent);
