@@ -128,5 +128,18 @@ namespace Tests
 			Assert.True(lAgain == null);
 			Assert.Equal(DatabasePlayerView.eBundleAssetState.Unloaded, lView.BundleAssetState);
 		}
+
+		[Fact]
+		public void A3_APrefabsMissingPartsAreReportedAndWaitingRequestsShareOneInstance()
+		{
+			Resources.Add("chars/Hero", new GameObject("Hero"));
+			DatabasePlayerView lView = DatabasePlayerView.CreateAndInitialise("chars", false);
+			BrivaRo.TalnoDex.IResourceAdapterRequest lFirst = lView.LoadAsync("Hero", typeof(GameObject));
+			BrivaRo.TalnoDex.IResourceAdapterRequest lSecond = lView.LoadAsync("Hero", typeof(GameObject));
+			PlayUntil(() => lFirst.IsDone() & lSecond.IsDone());
+			Assert.Same(lFirst.Asset, lSecond.Asset);
+			Assert.Contains("[MeshCombine] Expected transform Rig/Skin to exist in prefab: Hero", m_Errors);
+			Assert.Contains("[AnimCombine] Expected transform Rig to have animation component in prefab: Hero", m_Errors);
+		}
 	}
 }

@@ -242,8 +242,8 @@ namespace BrivaRo.LorraNor.Modules.AssetSeparatorModule
                 if (lOnProgress != null)
                 {
                     // Progress counts jobs that are neither pending nor active, e.g. 10 total, 3
-                    // pending, 2 active gives 0.5. With no bundled assets it is 0/0, which is NaN.
-                    float lProgress = (float)(lTotalJobs - lPendingJobs.Count - lActiveJobs.Count)/ (float)lTotalJobs;
+                    // pending, 2 active gives 0.5. With no bundled assets it is complete.
+                    float lProgress = lTotalJobs == 0 ? 1f : (float)(lTotalJobs - lPendingJobs.Count - lActiveJobs.Count)/ (float)lTotalJobs;
                     lOnProgress.Invoke(lProgress);
 
                 }
@@ -364,6 +364,14 @@ namespace BrivaRo.LorraNor.Modules.AssetSeparatorModule
                         while (!m_WrappedRequest.IsDone())
                         {
                             yield return null;
+                        }
+
+                        // Another request for the same prefab may have made the instance while
+                        // this one waited.
+                        if (lParent.m_PrefabInstances.TryGetValue(lFile.m_ResourcePath, out lInstance))
+                        {
+                            Asset = lInstance;
+                            yield break;
                         }
                         
                         GameObject lPrefab = WrappedRequest.Asset as GameObject;

@@ -32,8 +32,14 @@ namespace BrivaRo.LorraNor.Modules.AssetSeparatorModule.Combiners
                     for (int c = 0; c < lAnimationPrefab.m_Components.Count; c++)
                     {
                         AnimationComponentEntry lEntry   = lAnimationPrefab.m_Components[c];
-                        // A missing transform or Animation component is not checked and throws.
-                        Animation               lComp    = lPrefabTransform.Find(lEntry.m_ComponentPath).GetComponent<Animation>();
+                        // A missing transform or Animation component is reported and skipped.
+                        Transform               lTransform = lPrefabTransform.Find(lEntry.m_ComponentPath);
+                        Animation               lComp    = lTransform != null ? lTransform.GetComponent<Animation>() : null;
+                        if (lComp == null)
+                        {
+                            lSilencableErrors = String.Format("[AnimCombine] Expected transform {0} to have animation component in prefab: {1}", lEntry.m_ComponentPath, lResourcePath);
+                            continue;
+                        }
 
                         // An index of -1 means the component has no root clip to replace.
                         if (lEntry.m_RootAnimClipIndex != -1)

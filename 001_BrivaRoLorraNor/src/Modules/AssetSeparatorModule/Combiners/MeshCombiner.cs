@@ -70,9 +70,20 @@
                         {
                             MeshComponent           lSkinnedComponent           = lMeshGameObject.m_SkinnedMeshComponents[i];
                             MeshEntry               lSkinnedMeshEntry           = m_MeshDatabase.m_MeshEntries[lSkinnedComponent.m_MeshEntryIndex];
-                            // Unlike the MeshFilter loop, a missing transform or renderer here is
-                            // not checked and throws.
-                            SkinnedMeshRenderer     lSkinnedMeshRenderer        = lPrefabTransform.Find(lSkinnedComponent.m_ComponentPath).GetComponent<SkinnedMeshRenderer>();
+                            // As in the MeshFilter loop, a missing transform or renderer is reported
+                            // and skipped.
+                            Transform               lSkinnedTransform           = lPrefabTransform.Find(lSkinnedComponent.m_ComponentPath);
+                            if (lSkinnedTransform == null)
+                            {
+                                lError = String.Format("[MeshCombine] Expected transform {0} to exist in prefab: {1}", lSkinnedComponent.m_ComponentPath, lResourcePath); 
+                                continue;
+                            }
+                            SkinnedMeshRenderer     lSkinnedMeshRenderer        = lSkinnedTransform.GetComponent<SkinnedMeshRenderer>();
+                            if (lSkinnedMeshRenderer == null)
+                            {
+                                lError = String.Format("[MeshCombine] Expected transform {0} to have skinned mesh component in prefab: {1}", lSkinnedComponent.m_ComponentPath, lResourcePath); 
+                                continue;
+                            }
                             UnityEngine.Object      lMesh;
                             if (lLoadedAssets.TryGetValue(lSkinnedMeshEntry.m_ReplacementMeshPath, out lMesh))
                             {
