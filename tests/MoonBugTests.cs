@@ -81,8 +81,8 @@ namespace Tests
 			Assert.Equal(new[] { ">>>   MARKER 1   <<<" }, Logs());
 
 			Click("E-Mail");
-			Assert.StartsWith("mailto:?subject=&body=Version+%3D+1.0", Application.lastOpenedURL);
-			Assert.Contains(WWW.EscapeURL("<Log>[Net] again"), Application.lastOpenedURL);
+			Assert.StartsWith("mailto:?subject=&body=Version%20%3D%201.0", Application.lastOpenedURL);
+			Assert.Contains(WWW.EscapeURL("<Log>[Net] again").Replace("+", "%20"), Application.lastOpenedURL);
 			Application.isEditor = true;
 			Click("E-Mail Filter");
 			Assert.Contains("<Marker>>>>   MARKER 1   <<<", GUIUtility.systemCopyBuffer);
@@ -226,6 +226,7 @@ namespace Tests
 			Click("Helper");
 			Click("Time Controls", "Memory", "Mouse Position", "Code Timers", "Custom Text", "Screenshot");
 			Click("Helpers");
+			MoonBug.EndTimer(3);
 			MoonBug.StartTimer(3);
 			System.Threading.Thread.Sleep(30);
 			MoonBug.EndTimer(3);
@@ -259,6 +260,12 @@ namespace Tests
 		public void M10_UserTabCallsFunctionsTogglesAndVariables()
 		{
 			Place();
+			// Nothing to remove or call yet.
+			MoonBug.RemoveFunction(1);
+			MoonBug.RemoveAllFunctions();
+			MoonBug.RemoveToggle(1);
+			MoonBug.RemoveAllVariables();
+			MoonBug.CallFunction("Reset World");
 			List<string> lCalls = new List<string>();
 			int lReset = MoonBug.AddFunction(-1, "Reset World", () => lCalls.Add("reset"));
 			MoonBug.AddToggle(1, "God Mode", false, s => lCalls.Add("god " + s));
@@ -346,6 +353,9 @@ namespace Tests
 			StandIn.PlayFrame();
 			Assert.Empty(GUI.drawn);
 			Assert.Equal(0, lRaised);
+			OpenConsole();
+			Assert.Contains("Marker", Drawn("Button"));
+			Assert.Empty(Logs());
 		}
 	}
 }

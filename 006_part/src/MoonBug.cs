@@ -430,7 +430,7 @@ public class MoonBug : MonoBehaviour
 
 	/// <summary>
 	/// Off skips the log list and the callback, so m_ConsoleLog stays null for an instance that
-	/// starts Off.
+	/// starts Off until a log view is opened.
 	/// </summary>
 	private void InitMoonBug()
 	{
@@ -776,6 +776,10 @@ public class MoonBug : MonoBehaviour
 	
 	private void ResizeLogWindow(Rect lWindow)
 	{
+		// An instance that started Off has no log list; its log views show an empty one.
+		if (m_ConsoleLog == null) {
+			m_ConsoleLog = new List<ConsoleLog>();
+		}
 		m_WindowRect = lWindow;
 		DoTitleBar();
 		var lCode = m_ToolbarIndex;
@@ -1029,7 +1033,7 @@ public class MoonBug : MonoBehaviour
 		if (Application.isEditor) {
 			GUIUtility.systemCopyBuffer = body;
 		} else {
-			Application.OpenURL(string.Format("mailto:{0}?subject={1}&body={2}", m_DefaultEmailAddress, WWW.EscapeURL(m_DefaultSubject), WWW.EscapeURL(body)));
+			Application.OpenURL(string.Format("mailto:{0}?subject={1}&body={2}", m_DefaultEmailAddress, WWW.EscapeURL(m_DefaultSubject).Replace("+", "%20"), WWW.EscapeURL(body).Replace("+", "%20")));
 		}
 	}
 	
@@ -1056,7 +1060,7 @@ public class MoonBug : MonoBehaviour
 		if (Application.isEditor) {
 			GUIUtility.systemCopyBuffer = body;
 		} else {
-			Application.OpenURL(string.Format("mailto:{0}?subject={1}&body={2}",m_DefaultEmailAddress, WWW.EscapeURL(m_DefaultSubject), WWW.EscapeURL(body)));
+			Application.OpenURL(string.Format("mailto:{0}?subject={1}&body={2}",m_DefaultEmailAddress, WWW.EscapeURL(m_DefaultSubject).Replace("+", "%20"), WWW.EscapeURL(body).Replace("+", "%20")));
 		}
 	}
 	
@@ -2083,7 +2087,7 @@ public class MoonBug : MonoBehaviour
 	
 	protected void _EndTimer(int lTimerIndex)
 	{
-		if (lTimerIndex < m_CodeTimer.Count) {
+		if (m_CodeTimer != null && lTimerIndex < m_CodeTimer.Count) {
 			if (m_CodeTimer[lTimerIndex].m_TimerStarted) {
 				// Elapsed real time in milliseconds, e.g. 0.0025 s shows as 2.500000.
 				m_CodeTimer[lTimerIndex].m_DisplayString = ((Time.realtimeSinceStartup - m_CodeTimer[lTimerIndex].m_Time) * 1000f).ToString("f6");
@@ -2162,14 +2166,16 @@ public class MoonBug : MonoBehaviour
 	
 	protected void _RemoveFunction(int lID)
 	{
-		if (m_CustomFunctions.ContainsKey(lID)) {
+		if (m_CustomFunctions != null && m_CustomFunctions.ContainsKey(lID)) {
 			m_CustomFunctions.Remove( lID );
 		}
 	}
 	
 	protected void _RemoveAllFunctions()
 	{
-		m_CustomFunctions.Clear();
+		if (m_CustomFunctions != null) {
+			m_CustomFunctions.Clear();
+		}
 	}
 
 	/// <summary>
@@ -2178,6 +2184,9 @@ public class MoonBug : MonoBehaviour
 	/// </summary>
 	protected void _CallFunction(string lName)
 	{
+		if (m_CustomFunctions == null) {
+			return;
+		}
 		var x = m_CustomFunctions.GetEnumerator();
 		while(x.MoveNext())
 		{
@@ -2211,14 +2220,16 @@ public class MoonBug : MonoBehaviour
 	
 	protected void _RemoveToggle(int lID)
 	{
-		if (m_CustomToggles.ContainsKey(lID)) {
+		if (m_CustomToggles != null && m_CustomToggles.ContainsKey(lID)) {
 			m_CustomToggles.Remove( lID );
 		}
 	}
 	
 	protected void _RemoveAllToggles()
 	{
-		m_CustomToggles.Clear();
+		if (m_CustomToggles != null) {
+			m_CustomToggles.Clear();
+		}
 	}
 	
 	public int _CustomVariable(int lID, string lText, float lValue, float lMin, float lMax, CustomVariablesCallback lCallback)
@@ -2244,14 +2255,16 @@ public class MoonBug : MonoBehaviour
 	
 	protected void _RemoveVariable(int lID)
 	{
-		if (m_CustomVariables.ContainsKey(lID)) {
+		if (m_CustomVariables != null && m_CustomVariables.ContainsKey(lID)) {
 			m_CustomVariables.Remove( lID );
 		}
 	}
 	
 	protected void _RemoveAllVariables()
 	{
-		m_CustomVariables.Clear();
+		if (m_CustomVariables != null) {
+			m_CustomVariables.Clear();
+		}
 	}
 
 	// ~~~~~~~~~~ Profiler ~~~~~~~~~~
