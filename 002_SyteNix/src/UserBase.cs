@@ -1044,7 +1044,7 @@ namespace SyteNix
 				}
 				else
 				{
-					m_Logger.LogFormat(LogType.Assert, this.gameObject, lMsg);
+					m_Logger.LogFormat(LogType.Assert, this.gameObject, "{0}", lMsg);
 				}
 			}
 		}
@@ -1058,7 +1058,7 @@ namespace SyteNix
 			}
 			else
 			{
-				m_Logger.LogFormat(LogType.Log, this.gameObject, lMsg);
+				m_Logger.LogFormat(LogType.Log, this.gameObject, "{0}", lMsg);
 			}
 		}
 
@@ -1071,7 +1071,7 @@ namespace SyteNix
 			}
 			else
 			{
-				m_Logger.LogFormat(LogType.Warning, this.gameObject, lMsg);
+				m_Logger.LogFormat(LogType.Warning, this.gameObject, "{0}", lMsg);
 			}
 		}
 		protected void LogError(string lMsg)
@@ -1083,7 +1083,7 @@ namespace SyteNix
 			}
 			else
 			{
-				m_Logger.LogFormat(LogType.Error, this.gameObject, lMsg);
+				m_Logger.LogFormat(LogType.Error, this.gameObject, "{0}", lMsg);
 			}
 		}
 		#endregion
