@@ -69,7 +69,7 @@ namespace ZenveVio.Validation
                return lName;
          }
 
-         return sStr;
+         return sStr.Trim();
       }
 
       internal ValidationResultBuilder()
