@@ -15,7 +15,7 @@ namespace FuzzNetStaticDataEditor
 
             // GetResponse throws WebException for HTTP error statuses, so only other non-200
             // answers reach the throw below.
-            HttpWebResponse webresponse = (HttpWebResponse)request.GetResponse();
+            using HttpWebResponse webresponse = (HttpWebResponse)request.GetResponse();
             if (webresponse.StatusCode == HttpStatusCode.OK)
             {
                 Stream stream = webresponse.GetResponseStream();
